@@ -408,7 +408,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 		{
 			var t = Task<IDeviceActionResult>.Factory.StartNew(() =>
 			{
-				IDeviceActionResult result = new DeviceActionResult();
+				IDeviceActionResult result = PerformAction(actionId, device, applicationProfile, null);
 				return result;
 			});
 			await t;

@@ -49,7 +49,6 @@ namespace QuaveVio.DeviceManagement.Contracts
 
 	public interface IApplicationProfileType
 	{
-		string Name { get; }
 		IEnumerable<IPropertyDefinition> Properties { get; }
 	}
 
@@ -80,7 +79,6 @@ namespace QuaveVio.DeviceManagement.Contracts
 	{
 		bool Success { get; }
 		int Code { get; }
-		string Message { get; }
 		IDictionary<string, string> AdditionalInformation { get; }
 	}
 

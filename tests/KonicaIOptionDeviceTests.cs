@@ -72,6 +72,11 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica.Tests
 			return result.UpdatedProperties.ToDictionary(p => p.Name, p => p.Value);
 		}
 
+		private static (bool, int) Code(IDeviceActionResult result)
+		{
+			return (result.Success, result.Code);
+		}
+
 		private (bool, int, string) Status()
 		{
 			var status = _plugin.GetStatus(_device);
@@ -226,13 +231,13 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica.Tests
 		public async Task PerformActionAsync_GivesWhatPerformActionGives()
 		{
 			var other = NewDevice();
+			// The serial number and the device XML tell the two printers apart.
+			Func<IDeviceActionResult, Dictionary<string, string>> comparable = r => Updated(r).Where(p => p.Key != "SerialNumber" && p.Key != "AuthorityDeviceXml").ToDictionary(p => p.Key, p => p.Value);
 			foreach (var name in new[] { "RegisterUnifiedClient", "RegisterAuthentication", "UnregisterUnifiedClient", "UnregisterAuthentication" })
 			{
 				var expected = Perform(name);
 				var actual = Store(await _plugin.PerformActionAsync(Action(name), other, _profile), other);
 				Assert.Equal((expected.Success, expected.Code), (actual.Success, actual.Code));
-				// The serial number and the device XML tell the two printers apart.
-				Func<IDeviceActionResult, Dictionary<string, string>> comparable = r => Updated(r).Where(p => p.Key != "SerialNumber" && p.Key != "AuthorityDeviceXml").ToDictionary(p => p.Key, p => p.Value);
 				Assert.Equal(Updated(expected).Keys, Updated(actual).Keys);
 				Assert.Equal(comparable(expected), comparable(actual));
 			}
@@ -320,11 +325,6 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica.Tests
 			_profile.Set("DBMServerAddress", "localhost");
 			_profile.Set("WebApplicatonPort", "0");
 			Assert.Equal((false, 519), Code(Perform("RegisterAuthentication")));
-		}
-
-		private static (bool, int) Code(IDeviceActionResult result)
-		{
-			return (result.Success, result.Code);
 		}
 
 		[Fact]

@@ -275,7 +275,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 
 		private static bool SSLCheck(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
 		{
-			return true;
+			return sslPolicyErrors == SslPolicyErrors.None;
 		}
 
 

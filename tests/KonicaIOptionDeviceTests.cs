@@ -111,6 +111,9 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica.Tests
 			Assert.Equal(new[] { "RegisterUnifiedClient", "UnregisterUnifiedClient", "RegisterAuthentication", "UnregisterAuthentication" }, _plugin.Actions.Select(a => a.Name));
 			Assert.Equal("True", _plugin.Properties.Single(p => p.Name == "EnablePrintRelease").DefaultValue);
 			Assert.Equal("Output Manager", _plugin.ApplicationDefinition.Properties.Single(p => p.Name == "ActivePrintManager").DefaultValue);
+			var certificateCheck = System.Net.ServicePointManager.ServerCertificateValidationCallback;
+			Assert.False(certificateCheck(null, null, null, System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors));
+			Assert.True(certificateCheck(null, null, null, System.Net.Security.SslPolicyErrors.None));
 
 			var section = XDocument.Load(PluginConfigurationPath).Root.Element("KonicaPluginConfiguration");
 			var xml = Updated(Perform("RegisterUnifiedClient"))["ApplicationXml"];

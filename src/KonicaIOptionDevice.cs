@@ -294,7 +294,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 			try
 			{
 				resultcode = GetStatus(device, deviceContext, out resultMessage, out version, out param1, out param2, out param3);
-				result.Success = (resultcode > 301);
+				result.Success = (resultcode > 301 && resultcode != (int)StatusType.StatusMessage_305);
 			}
 			catch (Exception ex)
 			{
@@ -597,7 +597,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 			}
 			catch (Exception ex)
 			{
-				var message = string.Format(Strings.ErrRegistrationFailed, device.Address);
+				var message = string.Format(Strings.ErrRegistrationFailed, Name, device.Address);
 				Logger.LogError(message);
 				Logger.LogError(ex);
 				result.Code = (int)StatusType.ErrorMessage_520;
@@ -735,7 +735,8 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 			}
 			catch (Exception ex)
 			{
-				string.Format(Strings.ErrRegistrationFailed, device.Address);
+				var message = string.Format(Strings.ErrRegistrationFailed, Name, device.Address);
+				Logger.LogError(message);
 				Logger.LogError(ex);
 				result.Code = (int) StatusType.ErrorMessage_520;
 			}

@@ -406,13 +406,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 
 		public async Task<IDeviceActionResult> PerformActionAsync(IDeviceAction actionId, IDevice device, IApplicationProfile applicationProfile)
 		{
-			var t = Task<IDeviceActionResult>.Factory.StartNew(() =>
-			{
-				IDeviceActionResult result = PerformAction(actionId, device, applicationProfile, null);
-				return result;
-			});
-			await t;
-			return t.Result;
+			return await Task<IDeviceActionResult>.Factory.StartNew(() => PerformAction(actionId, device, applicationProfile, null));
 		}
 
 		public void Initialization()

@@ -294,7 +294,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 			try
 			{
 				resultcode = GetStatus(device, deviceContext, out resultMessage, out version, out param1, out param2, out param3);
-				result.Success = (resultcode > 301 && resultcode != (int)StatusType.StatusMessage_305);
+				result.Success = (resultcode > (int)StatusType.StatusMessage_301 && resultcode != (int)StatusType.StatusMessage_305);
 			}
 			catch (Exception ex)
 			{

@@ -795,7 +795,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 
 		private bool DoApplicationUnregistration(IDevice device, KonicaMinoltaConfigurationProfile configurationProfile, IDeviceActionResult result)
 		{
-			var registered = false;
+			var unregistered = false;
 			result.Success = false;
 			Logger.LogVerbose(string.Format("unregister device:{0} at app no:{1}.", device.Address, configurationProfile.ClientApplicationNo));
 
@@ -804,7 +804,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 		    var konicaConfig = new KonicaMinoltaBrowserConfiguration(Logger);
 			try
 			{
-				registered = konicaConfig.UnRegister(configurationProfile);
+				unregistered = konicaConfig.UnRegister(configurationProfile);
 			}
 			catch (KmNoApplicationNumberException ex)
 			{
@@ -847,7 +847,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 				result.Code = (int) StatusType.ErrorMessage_520;
 			}
 
-			if (registered)
+			if (unregistered)
 			{
 				result.Code = (int) StatusType.SuccessMessage_104;
 				result.Success = true;
@@ -861,19 +861,19 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
                 result.UpdatedProperties = newProperties;
                 Logger.LogInformation(string.Format("Unregistered device:{0} at app no:{1} successfull.", device.Address, configurationProfile.ClientApplicationNo));
 			}
-			return registered;
+			return unregistered;
 		}
 
 		private bool DoAuthorityUnregistration(IDevice device, KonicaMinoltaConfigurationProfile authorityProfile, IDeviceActionResult result)
 		{
-			var registered = false;
+			var unregistered = false;
 			result.Success = false;
 			Logger.LogVerbose(string.Format("unregister authority device:{0} at app no:{1}.", device.Address, authorityProfile.AuthorityApplicationNo));
 
 			var konicaConfig = new KonicaMinoltaAuthorityConfiguration(Logger);
 			try
 			{
-				registered = konicaConfig.Unregister(authorityProfile);
+				unregistered = konicaConfig.Unregister(authorityProfile);
 			}
 			catch (KmInvalidProfileException ex)
 			{
@@ -906,7 +906,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 				result.Code = (int) StatusType.ErrorMessage_520;
 			}
 
-			if (registered)
+			if (unregistered)
 			{
 				result.Code = (int) StatusType.SuccessMessage_105;
 				result.Success = true;
@@ -922,7 +922,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
                 result.UpdatedProperties = newProperties;
                 Logger.LogInformation(string.Format("Unregistered authority device:{0} at app no:{1} successfull.", device.Address, authorityProfile.AuthorityApplicationNo));
 			}
-			return registered;
+			return unregistered;
 		}
 
 		private int GetStatus(IDevice device, KonicaDeviceContext deviceContext,out string message, out string ver, out string parm1, out string parm2, out string parm3)

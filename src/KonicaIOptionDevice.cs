@@ -374,10 +374,10 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 		public IDeviceActionResult PerformAction(IDeviceAction actionId, IDevice device, IApplicationProfile applicationProfile, Action<int, string> progressUpdateCallback)
 		{
 			Logger.LogVerbose(string.Format("Action:{0} for device:{1} is in.",actionId.Name,device.Address));
-			var appProfile = new KonicaApplicationContext(applicationProfile);
+			var appContext = new KonicaApplicationContext(applicationProfile);
 
 
-			Logger.LogVerbose(string.Format("AS:{0} port:{1}, OM:{2} service uri:{3}, useSsl:{4}, appOpenApiPort:{5}", appProfile.ASServerAddress, appProfile.ASPort, appProfile.DbmServerAddress, appProfile.DbmServiceUri, appProfile.ServerUseSsl, appProfile.ServerOpenApiPort, appProfile.AuthorityOpenApiPort));
+			Logger.LogVerbose(string.Format("AS:{0} port:{1}, OM:{2} service uri:{3}, useSsl:{4}, appOpenApiPort:{5}", appContext.ASServerAddress, appContext.ASPort, appContext.DbmServerAddress, appContext.DbmServiceUri, appContext.ServerUseSsl, appContext.ServerOpenApiPort, appContext.AuthorityOpenApiPort));
 			var deviceContext = new KonicaDeviceContext(device);
 			Logger.LogVerbose(string.Format("Application Name: {0} Landing Page: {1}", deviceContext.ApplicationName, deviceContext.DeviceLandingPage));
 			IDeviceActionResult result = null;
@@ -386,19 +386,19 @@ namespace QuaveVio.DeviceManagement.Plugins.Konica
 			{
 				case "RegisterUnifiedClient":
 					deviceContext.EnableUnifiedClient = true;
-					result = Register(device, appProfile, deviceContext);
+					result = Register(device, appContext, deviceContext);
 					break;
 				case "UnregisterUnifiedClient":
 					deviceContext.EnableUnifiedClient = true;
-					result = Unregister(device, appProfile, deviceContext);
+					result = Unregister(device, appContext, deviceContext);
 					break;
 				case "RegisterAuthentication":
 					deviceContext.EnableOmAuthority = true;
-					result = Register(device, appProfile, deviceContext);
+					result = Register(device, appContext, deviceContext);
 					break;
 				case "UnregisterAuthentication":
 					deviceContext.EnableOmAuthority = true;
-					result = Unregister(device, appProfile, deviceContext);
+					result = Unregister(device, appContext, deviceContext);
 					break;
 			}
 			return result;
